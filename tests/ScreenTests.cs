@@ -151,6 +151,16 @@ public class ScreenTests
     }
 
     [Fact]
+    public void RowLinks_ReplaceTheWholeOldIndex()
+    {
+        PrePays(20);
+        Open();
+        var links = Links(Get(Page + "&selectedIndex=12"));
+        Assert.EndsWith("selectedIndex=3", links[3].Href);
+        Assert.Equal("V", links[12].Text);
+    }
+
+    [Fact]
     public void Save_WritesEachKindsColumns_OrNoRowWhenOneFails()
     {
         Sql("INSERT INTO tsbApply VALUES (@p0, 1, 'A-1', 'P');" +

@@ -193,10 +193,8 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
 
                     if (_hlkSelect != null)
                     {
-                        // The lazy ".+?" matches one character, so only the first digit of the old
-                        // index is replaced. For example, "selectedIndex=12" becomes
-                        // "selectedIndex=32", with the old "2" left behind.
-                        Regex sr = new Regex("selectedIndex=.+?");
+                        // The whole old value, up to the next '&', is replaced.
+                        Regex sr = new Regex("selectedIndex=[^&]*");
                         if (sr.IsMatch(_NavigateUrl))
                         {
                             // "&WIN=0" is removed so that following the link does not count as
@@ -217,9 +215,7 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                         // after a new search "next" starts from row 0.
                         if (PageBar.PageIndex == 0)
                         {
-                            // The same lazy pattern applies here: only the first digit after
-                            // "pageIndex=" is replaced.
-                            Regex sr2 = new Regex("pageIndex=.+?");
+                            Regex sr2 = new Regex("pageIndex=[^&]*");
                             if (sr2.IsMatch(_NewRawUrl))
                                 _NewRawUrl = sr2.Replace(_NewRawUrl, "pageIndex=0");
                             //處理搜尋後下一筆指到第0筆
