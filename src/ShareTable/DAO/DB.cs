@@ -31,18 +31,20 @@ namespace ShareTable.DAO
         {
             var rows = new List<T>();
             using (var reader = Command(conn, sql, parameters).ExecuteReader())
+            {
+                var props = new PropertyInfo[reader.FieldCount];
+                for (int i = 0; i < props.Length; i++)
+                    props[i] = typeof(T).GetProperty(reader.GetName(i));
                 while (reader.Read())
                 {
                     var row = new T();
-                    for (int i = 0; i < reader.FieldCount; i++)
-                    {
-                        PropertyInfo prop = typeof(T).GetProperty(reader.GetName(i));
-                        if (prop != null && !reader.IsDBNull(i))
-                            prop.SetValue(row, Convert.ChangeType(reader.GetValue(i),
-                                Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType));
-                    }
+                    for (int i = 0; i < props.Length; i++)
+                        if (props[i] != null && !reader.IsDBNull(i))
+                            props[i].SetValue(row, Convert.ChangeType(reader.GetValue(i),
+                                Nullable.GetUnderlyingType(props[i].PropertyType) ?? props[i].PropertyType));
                     rows.Add(row);
                 }
+            }
             return rows;
         }
     }
