@@ -158,6 +158,11 @@ public class ScreenTests
         var links = Links(Get(Page + "&selectedIndex=12"));
         Assert.EndsWith("selectedIndex=3", links[3].Href);
         Assert.Equal("V", links[12].Text);
+
+        var form = Form(Get(Page + "&pageIndex=10"));
+        form["btnSearch"] = "查詢";
+        var searched = http.PostAsync(Page + "&pageIndex=10", new FormUrlEncodedContent(form)).Result;
+        Assert.Contains("pageIndex=0&", Links(searched.Content.ReadAsStringAsync().Result)[3].Href);
     }
 
     [Fact]

@@ -322,123 +322,124 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                         {
                             case "預撥":
                                 //查詢
-                                var _daoPre = new tsbPrePayDtlDAO();
-
-                                // Key order is year, apply no and seq, decide no and seq, view
-                                // year, then view no. If no record matches, Save still runs with
-                                // nothing changed.
-                                tsbPrePayDtl _model = _daoPre.getData(li.Text.ToShort() , lc1.Text.ToInt(), 
-                                    lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                lc4.Text.ToInt(), lc5.Text.ToInt() , lc6.Text.ToInt());
-                                if (_model != null)
+                                using (var _daoPre = new tsbPrePayDtlDAO())
                                 {
-                                    // An empty textbox is stored as null rather than as an empty
-                                    // string.
-                                    _model.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
-                                    _model.tsbExchMakeDate = _txtMakeDate.Text.ToDate();
-                                    _model.tsbExchPassDate = _txtpassDate.Text.ToDate();
+                                    // Key order is year, apply no and seq, decide no and seq, view
+                                    // year, then view no. If no record matches, Save still runs with
+                                    // nothing changed.
+                                    tsbPrePayDtl _model = _daoPre.getData(li.Text.ToShort() , lc1.Text.ToInt(), 
+                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
+                                    lc4.Text.ToInt(), lc5.Text.ToInt() , lc6.Text.ToInt());
+                                    if (_model != null)
+                                    {
+                                        // An empty textbox is stored as null rather than as an empty
+                                        // string.
+                                        _model.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
+                                        _model.tsbExchMakeDate = _txtMakeDate.Text.ToDate();
+                                        _model.tsbExchPassDate = _txtpassDate.Text.ToDate();
+                                    }
+                                    _daoPre.Save();
                                 }
-                                _daoPre.Save();
-                                _daoPre.Dispose();
                                 break;
                             case "估列":
-                                var _daoEsti = new tsbEstimateDAO();
-
-                                tsbEstimate _model2 = _daoEsti.getData(li.Text.ToShort() ,lc1.Text.ToInt(),
-                                    lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                lc4.Text.ToInt(), lc6.Text.ToInt());
-                                if (_model2 != null)
+                                using (var _daoEsti = new tsbEstimateDAO())
                                 {
-                                    _model2.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
-                                    _model2.tsbExchMakeDate = _txtMakeDate.Text.ToDate();
-                                    _model2.tsbExchPassDate = _txtpassDate.Text.ToDate();
+                                    tsbEstimate _model2 = _daoEsti.getData(li.Text.ToShort() ,lc1.Text.ToInt(),
+                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
+                                    lc4.Text.ToInt(), lc6.Text.ToInt());
+                                    if (_model2 != null)
+                                    {
+                                        _model2.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
+                                        _model2.tsbExchMakeDate = _txtMakeDate.Text.ToDate();
+                                        _model2.tsbExchPassDate = _txtpassDate.Text.ToDate();
+                                    }
+                                    _daoEsti.Save();
                                 }
-                                _daoEsti.Save();
-                                _daoEsti.Dispose();
                                 break;
                             case "核銷(實支)":
-                                var _daoPayPos = new tsbPayDtlDAO();
-
-                                tsbPayDtl _model3 = _daoPayPos.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                    lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                lc4.Text.ToInt(), lc5.Text.ToInt(), lc6.Text.ToInt());
-                                if (_model3!= null)
+                                using (var _daoPayPos = new tsbPayDtlDAO())
                                 {
-                                    _model3.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
-                                    _model3.tsbExchMakeDate = _txtMakeDate.Text.ToDate();
-                                    _model3.tsbExchPassDate = _txtpassDate.Text.ToDate();
+                                    tsbPayDtl _model3 = _daoPayPos.getData(li.Text.ToShort(), lc1.Text.ToInt(),
+                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
+                                    lc4.Text.ToInt(), lc5.Text.ToInt(), lc6.Text.ToInt());
+                                    if (_model3!= null)
+                                    {
+                                        _model3.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
+                                        _model3.tsbExchMakeDate = _txtMakeDate.Text.ToDate();
+                                        _model3.tsbExchPassDate = _txtpassDate.Text.ToDate();
+                                    }
+                                    _daoPayPos.Save();
                                 }
-                                _daoPayPos.Save();
-                                _daoPayPos.Dispose();
                                 break;
                             case "核銷(轉正)":
-                                var _daoPayNeg = new tsbPayDtlDAO();
-
-                                tsbPayDtl _model4 =  _daoPayNeg.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                    lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                lc4.Text.ToInt(), lc5.Text.ToInt(), lc6.Text.ToInt());
-                                if (_model4 != null)
+                                using (var _daoPayNeg = new tsbPayDtlDAO())
                                 {
-                                    // 核銷(轉正) shares tsbPayDtl with 核銷(實支) but writes to the "1"
-                                    // suffixed columns, so the two voucher sets stay separate.
-                                    _model4.tsbExchNo1 = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
-                                    _model4.tsbExchMakeDate1 = _txtMakeDate.Text.ToDate();
-                                    _model4.tsbExchPassDate1 = _txtpassDate.Text.ToDate();
+                                    tsbPayDtl _model4 =  _daoPayNeg.getData(li.Text.ToShort(), lc1.Text.ToInt(),
+                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
+                                    lc4.Text.ToInt(), lc5.Text.ToInt(), lc6.Text.ToInt());
+                                    if (_model4 != null)
+                                    {
+                                        // 核銷(轉正) shares tsbPayDtl with 核銷(實支) but writes to the "1"
+                                        // suffixed columns, so the two voucher sets stay separate.
+                                        _model4.tsbExchNo1 = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
+                                        _model4.tsbExchMakeDate1 = _txtMakeDate.Text.ToDate();
+                                        _model4.tsbExchPassDate1 = _txtpassDate.Text.ToDate();
+                                    }
+                                    _daoPayNeg.Save();
                                 }
-                                _daoPayNeg.Save();
-                                _daoPayNeg.Dispose();
                                 break;
                             case "預撥繳回":
                                 //查詢
-                                var _daoPreOver = new tsbReceiptDAO();
-                                // The view year and view no go in the 6th and 7th positions, and
-                                // zeros fill the 8th and 9th; 核銷繳回 below uses the opposite layout.
-                                tsbReceipt _model5 = _daoPreOver.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                    lc2.Text.ToInt(), lc3.Text.ToInt(), lc4.Text.ToInt(), lc5.Text.ToShort(), lc6.Text.ToInt(),
-                                    0, 0, lc7.Text.ToInt());
-                                if (_model5 != null)
+                                using (var _daoPreOver = new tsbReceiptDAO())
                                 {
-                                    _model5.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
-                                    _model5.tsbExchMakeDate =_txtMakeDate.Text.ToDate();
-                                    _model5.tsbExchPassDate =_txtpassDate.Text.ToDate();
+                                    // The view year and view no go in the 6th and 7th positions, and
+                                    // zeros fill the 8th and 9th; 核銷繳回 below uses the opposite layout.
+                                    tsbReceipt _model5 = _daoPreOver.getData(li.Text.ToShort(), lc1.Text.ToInt(),
+                                        lc2.Text.ToInt(), lc3.Text.ToInt(), lc4.Text.ToInt(), lc5.Text.ToShort(), lc6.Text.ToInt(),
+                                        0, 0, lc7.Text.ToInt());
+                                    if (_model5 != null)
+                                    {
+                                        _model5.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
+                                        _model5.tsbExchMakeDate =_txtMakeDate.Text.ToDate();
+                                        _model5.tsbExchPassDate =_txtpassDate.Text.ToDate();
+                                    }
+                                    _daoPreOver.Save();
                                 }
-                                _daoPreOver.Save();
-                                _daoPreOver.Dispose();
                                 break;
                             case "估列繳回":
-                                var _daoEstiOver = new tsbEstimateOverAgainstDAO();
-
-                                tsbEstimateOverAgainst _model6 = _daoEstiOver.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                    lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                lc4.Text.ToInt(), lc6.Text.ToInt());
-                                if (_model6 != null)
+                                using (var _daoEstiOver = new tsbEstimateOverAgainstDAO())
                                 {
-                                    // 估列繳回 writes the same voucher number to both the mark code
-                                    // and the pass code.
-                                    _model6.tran_F_MarkCode = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
-                                    _model6.tran_F_PassCode = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
-                                    _model6.tran_F_MarkDate = _txtMakeDate.Text.ToDate();
-                                    _model6.tran_F_PassDate = _txtpassDate.Text.ToDate();
+                                    tsbEstimateOverAgainst _model6 = _daoEstiOver.getData(li.Text.ToShort(), lc1.Text.ToInt(),
+                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
+                                    lc4.Text.ToInt(), lc6.Text.ToInt());
+                                    if (_model6 != null)
+                                    {
+                                        // 估列繳回 writes the same voucher number to both the mark code
+                                        // and the pass code.
+                                        _model6.tran_F_MarkCode = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
+                                        _model6.tran_F_PassCode = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
+                                        _model6.tran_F_MarkDate = _txtMakeDate.Text.ToDate();
+                                        _model6.tran_F_PassDate = _txtpassDate.Text.ToDate();
+                                    }
+                                    _daoEstiOver.Save();
                                 }
-                                _daoEstiOver.Save();
-                                _daoEstiOver.Dispose();
                                 break;
                             case "核銷繳回":
-                                var _daoPayOver = new tsbReceiptDAO();
-
-                                // This is the reverse of 預撥繳回: zeros fill the 6th and 7th
-                                // positions and the view fields go in the 8th and 9th.
-                                tsbReceipt _model7 = _daoPayOver.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                    lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                lc4.Text.ToInt(), 0, 0, lc5.Text.ToShort(), lc6.Text.ToInt(), lc7.Text.ToInt());
-                                if (_model7 != null)
+                                using (var _daoPayOver = new tsbReceiptDAO())
                                 {
-                                    _model7.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
-                                    _model7.tsbExchMakeDate = _txtMakeDate.Text.ToDate();
-                                    _model7.tsbExchPassDate = _txtpassDate.Text.ToDate();
+                                    // This is the reverse of 預撥繳回: zeros fill the 6th and 7th
+                                    // positions and the view fields go in the 8th and 9th.
+                                    tsbReceipt _model7 = _daoPayOver.getData(li.Text.ToShort(), lc1.Text.ToInt(),
+                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
+                                    lc4.Text.ToInt(), 0, 0, lc5.Text.ToShort(), lc6.Text.ToInt(), lc7.Text.ToInt());
+                                    if (_model7 != null)
+                                    {
+                                        _model7.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
+                                        _model7.tsbExchMakeDate = _txtMakeDate.Text.ToDate();
+                                        _model7.tsbExchPassDate = _txtpassDate.Text.ToDate();
+                                    }
+                                    _daoPayOver.Save();
                                 }
-                                _daoPayOver.Save();
-                                _daoPayOver.Dispose();
                                 break;
                         }
                     }
