@@ -60,12 +60,14 @@ public class ScreenTests
         return form;
     }
 
-    string Post(string html, params (string Name, string Value)[] fields)
+    string Post(string html, params (string Name, string Value)[] fields) => PostTo(Page, html, fields);
+
+    string PostTo(string url, string html, params (string Name, string Value)[] fields)
     {
         var form = Form(html);
         foreach (var (name, value) in fields)
             form[name] = value;
-        var response = http.PostAsync(Page, new FormUrlEncodedContent(form)).Result;
+        var response = http.PostAsync(url, new FormUrlEncodedContent(form)).Result;
         return response.Content.ReadAsStringAsync().Result;
     }
 
@@ -159,10 +161,8 @@ public class ScreenTests
         Assert.EndsWith("selectedIndex=3", links[3].Href);
         Assert.Equal("V", links[12].Text);
 
-        var form = Form(Get(Page + "&pageIndex=10"));
-        form["btnSearch"] = "查詢";
-        var searched = http.PostAsync(Page + "&pageIndex=10", new FormUrlEncodedContent(form)).Result;
-        Assert.Contains("pageIndex=0&", Links(searched.Content.ReadAsStringAsync().Result)[3].Href);
+        string searched = PostTo(Page + "&pageIndex=10", Get(Page + "&pageIndex=10"), ("btnSearch", "查詢"));
+        Assert.Contains("pageIndex=0&", Links(searched)[3].Href);
     }
 
     [Fact]
