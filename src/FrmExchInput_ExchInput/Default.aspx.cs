@@ -302,14 +302,14 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                     tsbReceiptDAO.tsbReceiptView _IsNew = (tsbReceiptDAO.tsbReceiptView )this.ViewState["tsbViewData"];
                     foreach(GridViewRow row in GridView1.Rows)
                     {
-                        Label li = (Label)row.FindControl("lbltsbYear");
-                        Label lc1 = (Label)row.FindControl("lbltsbApplyNO");
-                        Label lc2 = (Label)row.FindControl("lbltsbApplySeq");
-                        Label lc3 = (Label)row.FindControl("lbltsbDecideNo");
-                        Label lc4 = (Label)row.FindControl("lbltsbDecideSeq");
-                        Label lc5 = (Label)row.FindControl("lblViewYear");
-                        Label lc6 = (Label)row.FindControl("lblViewNo");
-                        Label lc7 = (Label)row.FindControl("lbltsbReceiveSeq");
+                        Label _lbltsbYear = (Label)row.FindControl("lbltsbYear");
+                        Label _lbltsbApplyNO = (Label)row.FindControl("lbltsbApplyNO");
+                        Label _lbltsbApplySeq = (Label)row.FindControl("lbltsbApplySeq");
+                        Label _lbltsbDecideNo = (Label)row.FindControl("lbltsbDecideNo");
+                        Label _lbltsbDecideSeq = (Label)row.FindControl("lbltsbDecideSeq");
+                        Label _lblViewYear = (Label)row.FindControl("lblViewYear");
+                        Label _lblViewNo = (Label)row.FindControl("lblViewNo");
+                        Label _lbltsbReceiveSeq = (Label)row.FindControl("lbltsbReceiveSeq");
 
                         Label _lblExchType = (Label)row.FindControl("lblExchType");
                         TextBox _txtExchNo = (TextBox)row.FindControl("txttsbExchNo");
@@ -327,9 +327,9 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                                     // Key order is year, apply no and seq, decide no and seq, view
                                     // year, then view no. If no record matches, Save still runs with
                                     // nothing changed.
-                                    tsbPrePayDtl _model = _daoPre.getData(li.Text.ToShort() , lc1.Text.ToInt(), 
-                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                    lc4.Text.ToInt(), lc5.Text.ToInt() , lc6.Text.ToInt());
+                                    tsbPrePayDtl _model = _daoPre.getData(_lbltsbYear.Text.ToShort() , _lbltsbApplyNO.Text.ToInt(), 
+                                        _lbltsbApplySeq.Text.ToInt(), _lbltsbDecideNo.Text.ToInt(),
+                                    _lbltsbDecideSeq.Text.ToInt(), _lblViewYear.Text.ToInt() , _lblViewNo.Text.ToInt());
                                     if (_model != null)
                                     {
                                         // An empty textbox is stored as null rather than as an empty
@@ -344,9 +344,9 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                             case "估列":
                                 using (var _daoEsti = new tsbEstimateDAO())
                                 {
-                                    tsbEstimate _model2 = _daoEsti.getData(li.Text.ToShort() ,lc1.Text.ToInt(),
-                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                    lc4.Text.ToInt(), lc6.Text.ToInt());
+                                    tsbEstimate _model2 = _daoEsti.getData(_lbltsbYear.Text.ToShort() ,_lbltsbApplyNO.Text.ToInt(),
+                                        _lbltsbApplySeq.Text.ToInt(), _lbltsbDecideNo.Text.ToInt(),
+                                    _lbltsbDecideSeq.Text.ToInt(), _lblViewNo.Text.ToInt());
                                     if (_model2 != null)
                                     {
                                         _model2.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
@@ -359,9 +359,9 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                             case "核銷(實支)":
                                 using (var _daoPayPos = new tsbPayDtlDAO())
                                 {
-                                    tsbPayDtl _model3 = _daoPayPos.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                    lc4.Text.ToInt(), lc5.Text.ToInt(), lc6.Text.ToInt());
+                                    tsbPayDtl _model3 = _daoPayPos.getData(_lbltsbYear.Text.ToShort(), _lbltsbApplyNO.Text.ToInt(),
+                                        _lbltsbApplySeq.Text.ToInt(), _lbltsbDecideNo.Text.ToInt(),
+                                    _lbltsbDecideSeq.Text.ToInt(), _lblViewYear.Text.ToInt(), _lblViewNo.Text.ToInt());
                                     if (_model3!= null)
                                     {
                                         _model3.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
@@ -374,9 +374,9 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                             case "核銷(轉正)":
                                 using (var _daoPayNeg = new tsbPayDtlDAO())
                                 {
-                                    tsbPayDtl _model4 =  _daoPayNeg.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                    lc4.Text.ToInt(), lc5.Text.ToInt(), lc6.Text.ToInt());
+                                    tsbPayDtl _model4 =  _daoPayNeg.getData(_lbltsbYear.Text.ToShort(), _lbltsbApplyNO.Text.ToInt(),
+                                        _lbltsbApplySeq.Text.ToInt(), _lbltsbDecideNo.Text.ToInt(),
+                                    _lbltsbDecideSeq.Text.ToInt(), _lblViewYear.Text.ToInt(), _lblViewNo.Text.ToInt());
                                     if (_model4 != null)
                                     {
                                         // 核銷(轉正) shares tsbPayDtl with 核銷(實支) but writes to the "1"
@@ -394,9 +394,9 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                                 {
                                     // The view year and view no go in the 6th and 7th positions, and
                                     // zeros fill the 8th and 9th; 核銷繳回 below uses the opposite layout.
-                                    tsbReceipt _model5 = _daoPreOver.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                        lc2.Text.ToInt(), lc3.Text.ToInt(), lc4.Text.ToInt(), lc5.Text.ToShort(), lc6.Text.ToInt(),
-                                        0, 0, lc7.Text.ToInt());
+                                    tsbReceipt _model5 = _daoPreOver.getData(_lbltsbYear.Text.ToShort(), _lbltsbApplyNO.Text.ToInt(),
+                                        _lbltsbApplySeq.Text.ToInt(), _lbltsbDecideNo.Text.ToInt(), _lbltsbDecideSeq.Text.ToInt(), _lblViewYear.Text.ToShort(), _lblViewNo.Text.ToInt(),
+                                        0, 0, _lbltsbReceiveSeq.Text.ToInt());
                                     if (_model5 != null)
                                     {
                                         _model5.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
@@ -409,9 +409,9 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                             case "估列繳回":
                                 using (var _daoEstiOver = new tsbEstimateOverAgainstDAO())
                                 {
-                                    tsbEstimateOverAgainst _model6 = _daoEstiOver.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                    lc4.Text.ToInt(), lc6.Text.ToInt());
+                                    tsbEstimateOverAgainst _model6 = _daoEstiOver.getData(_lbltsbYear.Text.ToShort(), _lbltsbApplyNO.Text.ToInt(),
+                                        _lbltsbApplySeq.Text.ToInt(), _lbltsbDecideNo.Text.ToInt(),
+                                    _lbltsbDecideSeq.Text.ToInt(), _lblViewNo.Text.ToInt());
                                     if (_model6 != null)
                                     {
                                         // 估列繳回 writes the same voucher number to both the mark code
@@ -429,9 +429,9 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                                 {
                                     // This is the reverse of 預撥繳回: zeros fill the 6th and 7th
                                     // positions and the view fields go in the 8th and 9th.
-                                    tsbReceipt _model7 = _daoPayOver.getData(li.Text.ToShort(), lc1.Text.ToInt(),
-                                        lc2.Text.ToInt(), lc3.Text.ToInt(),
-                                    lc4.Text.ToInt(), 0, 0, lc5.Text.ToShort(), lc6.Text.ToInt(), lc7.Text.ToInt());
+                                    tsbReceipt _model7 = _daoPayOver.getData(_lbltsbYear.Text.ToShort(), _lbltsbApplyNO.Text.ToInt(),
+                                        _lbltsbApplySeq.Text.ToInt(), _lbltsbDecideNo.Text.ToInt(),
+                                    _lbltsbDecideSeq.Text.ToInt(), 0, 0, _lblViewYear.Text.ToShort(), _lblViewNo.Text.ToInt(), _lbltsbReceiveSeq.Text.ToInt());
                                     if (_model7 != null)
                                     {
                                         _model7.tsbExchNo = _txtExchNo.Text == "" ? null : _txtExchNo.Text;
