@@ -166,7 +166,6 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
 
         protected void GridView1_RowDataBound(object sender, GridViewRowEventArgs e)
         {
-            GridView _gv = (GridView)sender;
             GridViewRow gvr = e.Row;
 
             ExchInputDAO.ExchInputView or = gvr.DataItem as ExchInputDAO.ExchInputView;
@@ -299,7 +298,6 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
             {
                 try
                 {
-                    tsbReceiptDAO.tsbReceiptView _IsNew = (tsbReceiptDAO.tsbReceiptView )this.ViewState["tsbViewData"];
                     foreach(GridViewRow row in GridView1.Rows)
                     {
                         Label _lbltsbYear = (Label)row.FindControl("lbltsbYear");

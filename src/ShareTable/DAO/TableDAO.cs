@@ -85,9 +85,5 @@ namespace ShareTable.DAO
         public tsbReceiptDAO()
             : base("tsbYear", "tsbApplyNO", "tsbApplySeq", "tsbDecideNo", "tsbDecideSeq",
                   "PreViewYear", "PreViewNo", "PayViewYear", "PayViewNo", "tsbReceiveSeq") { }
-
-        /// <summary>頁面 ViewState 中暫存的繳回資料</summary>
-        [Serializable]
-        public class tsbReceiptView { }
     }
 }
