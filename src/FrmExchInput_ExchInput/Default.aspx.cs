@@ -168,7 +168,7 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
         {
             GridViewRow gvr = e.Row;
 
-            ExchInputDAO.ExchInputView or = gvr.DataItem as ExchInputDAO.ExchInputView;
+            ExchInputDAO.ExchInputView _rowData = gvr.DataItem as ExchInputDAO.ExchInputView;
 
 
             if (_tmpView != null)
@@ -202,12 +202,12 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                         }
                         else
                         {
-                            string _NextUrlBig = _NavigateUrl.Replace("&WIN=0", "");
+                            string _UrlWithoutWin = _NavigateUrl.Replace("&WIN=0", "");
                             // Uses '&' if the URL already has a query string, otherwise starts one
                             // with '?'.
                             string _join = _NavigateUrl.IndexOf("?") > -1 ? "&" : "?";
-                            string _join3 = string.Format("selectedIndex={0}", gvr.RowIndex);
-                            _NewRawUrl = _NextUrlBig + _join + _join3;
+                            string _selectedIndexParam = string.Format("selectedIndex={0}", gvr.RowIndex);
+                            _NewRawUrl = _UrlWithoutWin + _join + _selectedIndexParam;
                         }
 
                         // On the first page any carried-over pageIndex is forced back to 0, so
@@ -230,8 +230,8 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
                     }
                     // The tooltip is the apply word number and the exchange type joined by "_",
                     // for example "A123_估列".
-                    string _ttpApplyWord = or.tsbApplyWordNum + "_" + or.ExchType;
-                    gvr.SetControlToolTip(_ttpApplyWord.ToString());
+                    string _ttpApplyWord = _rowData.tsbApplyWordNum + "_" + _rowData.ExchType;
+                    gvr.SetControlToolTip(_ttpApplyWord);
 
                    
 
