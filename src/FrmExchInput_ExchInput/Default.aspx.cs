@@ -87,14 +87,14 @@ namespace ExchInput.Web.FrmExchInput_ExchInput
 
             //OnPreRender 時會再設定一次資料庫異動時，為了 Grid資料的 Paging 正常運作所以需要
             //設定此參數
-            PageBar ogjPageBar = new PageBar();
-            ogjPageBar.PageSize = PageSetting.PageSize;
-            ogjPageBar.PageIndex = QueryString.GetValue<string, string>("pageIndex", true).GetInt();
+            PageBar objPageBar = new PageBar();
+            objPageBar.PageSize = PageSetting.PageSize;
+            objPageBar.PageIndex = QueryString.GetValue("pageIndex", true).GetInt();
             // Kept at 0 here because ReLoad sets the real count after querying, so the pager never
             // shows a stale total.
-            ogjPageBar.ItemsCount = 0;// 設為0，每次載入"明細"，才可以以最新的值來序算。
-            ogjPageBar.SelectedIndex = QueryString.GetValue<string, string>("selectedIndex", true).GetInt();
-            base.PageBar = ogjPageBar;
+            objPageBar.ItemsCount = 0;// 設為0，每次載入"明細"，才可以以最新的值來序算。
+            objPageBar.SelectedIndex = QueryString.GetValue("selectedIndex", true).GetInt();
+            base.PageBar = objPageBar;
 
             //第一次進來由Session取得查詢條件或由Control清空淨條件
             if (!IsPostBack)
